@@ -1156,7 +1156,8 @@ namespace Query
                     }
                     else
                     {
-                        adapterOracle.SelectCommand.Parameters.AddWithValue("p" + i, sqlValues[i]);
+                        // Mono's OracleClient has no AddWithValue; this is the same call.
+                        adapterOracle.SelectCommand.Parameters.Add(new OracleParameter("p" + i, sqlValues[i]));
                     }
                 }
 
@@ -1307,6 +1308,18 @@ namespace Query
             {
             }
 
+        }
+
+        /// <summary>
+        /// The screenshot of a visit is Machine_User_yyyyMMddHHmmss.jpg in the screenshots folder,
+        /// read from the grid's row so a sorted grid still picks the right file. "\" becomes the
+        /// system's separator, which changes nothing on Windows.
+        /// </summary>
+        private string GetJPGname(ref int rowIndex)
+        {
+            DataGridViewRow row = dgv1.Rows[rowIndex];
+            string jpgName = screenshotsFolder + Conversions.ToString(row.Cells["Machine"].Value) + "_" + Conversions.ToString(row.Cells["User"].Value) + "_" + Conversions.ToDate(row.Cells["TimeStamp"].Value).ToString("yyyyMMddHHmmss") + ".jpg";
+            return jpgName.Replace('\\', System.IO.Path.DirectorySeparatorChar);
         }
 
         private void dgv1_RowLeave(object sender, DataGridViewCellEventArgs e)
