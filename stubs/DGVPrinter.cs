@@ -75,11 +75,11 @@ namespace DGVPrinterHelper
                     y += lineHeight;
                 }
 
-                var header = new StringFormat { Alignment = HeaderCellAlignment, Trimming = StringTrimming.EllipsisCharacter, FormatFlags = StringFormatFlags.NoWrap };
+                var header = new StringFormat { Alignment = HeaderCellAlignment, Trimming = StringTrimming.EllipsisCharacter, FormatFlags = StringFormatFlags.LineLimit };
                 DrawLine(g, boldFont, widths, bounds.Left, y, lineHeight, columns.Select(c => c.HeaderText), header, Brushes.LightGray);
                 y += lineHeight;
 
-                var cell = new StringFormat { Trimming = StringTrimming.EllipsisCharacter, FormatFlags = StringFormatFlags.NoWrap };
+                var cell = new StringFormat { Trimming = StringTrimming.EllipsisCharacter, FormatFlags = StringFormatFlags.LineLimit };
                 int last = Math.Min(rows.Count, nextRow + rowsPerPage);
                 for (; nextRow < last; nextRow++)
                 {
