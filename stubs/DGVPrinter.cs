@@ -17,7 +17,7 @@ namespace DGVPrinterHelper
         public bool PageNumberInHeader { get; set; }
         // Spelled as the caller spells it.
         public bool PorportionalColumns { get; set; }
-        public StringAlignment HeaderCellAlignment { get; set; } = StringAlignment.Near;
+        public StringAlignment HeaderCellAlignment { get; set; }
         public string Footer { get; set; }
         public float FooterSpacing { get; set; }
 
