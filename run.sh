@@ -5,6 +5,7 @@
 #   bash run.sh test    does the same for the database urls_test and runs the tests
 # Run as root (apt-get, service). QUERY_SQL_PORT sets the stand-in's port (14330).
 set -euo pipefail
+trap 'echo "run.sh: failed at line $LINENO" >&2' ERR
 cd "$(dirname "$0")"
 mode=${1:-start}
 port=${QUERY_SQL_PORT:-14330}
@@ -19,7 +20,8 @@ if [ -z "${DISPLAY:-}" ]; then
 fi
 
 # Mono's print preview needs an installed printer
-pgrep -x cupsd >/dev/null || { cupsd </dev/null >/dev/null 2>&1; sleep 1; }
+lpstat -r 2>/dev/null | grep -q "is running" || cupsd </dev/null >/dev/null 2>&1
+for _ in $(seq 50); do lpstat -r 2>/dev/null | grep -q "is running" && break; sleep 0.2; done
 lpstat -p PDF >/dev/null 2>&1 || { lpadmin -p PDF -v cups-pdf:/ -E -P /usr/share/ppd/cups-pdf/CUPS-PDF_opt.ppd 2>/dev/null; lpadmin -d PDF; }
 
 mysqladmin ping >/dev/null 2>&1 || service mariadb start </dev/null >/dev/null 2>&1
