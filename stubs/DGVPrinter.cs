@@ -45,10 +45,11 @@ namespace DGVPrinterHelper
             using (var boldFont = new Font(font, FontStyle.Bold))
             using (var titleFont = new Font(FontFamily.GenericSansSerif, 14f, FontStyle.Bold))
             {
+                bool pageInHeader = PageNumbers && PageNumberInHeader, pageInFooter = PageNumbers && !PageNumberInHeader;
                 float lineHeight = font.GetHeight(g) + 4;
                 float titleHeight = string.IsNullOrEmpty(Title) ? 0 : titleFont.GetHeight(g) + 4;
-                float headerHeight = titleHeight + (PageNumbers && PageNumberInHeader ? lineHeight : 0) + lineHeight;
-                float footerHeight = FooterSpacing + (string.IsNullOrEmpty(Footer) && !(PageNumbers && !PageNumberInHeader) ? 0 : lineHeight);
+                float headerHeight = titleHeight + (pageInHeader ? lineHeight : 0) + lineHeight;
+                float footerHeight = FooterSpacing + (string.IsNullOrEmpty(Footer) && !pageInFooter ? 0 : lineHeight);
                 int rowsPerPage = Math.Max(1, (int)((bounds.Height - headerHeight - footerHeight) / lineHeight));
                 int pageCount = Math.Max(1, (rows.Count + rowsPerPage - 1) / rowsPerPage);
                 string pageText = "Page " + page + " of " + pageCount;
@@ -69,7 +70,7 @@ namespace DGVPrinterHelper
                     y += titleHeight;
                 }
 
-                if (PageNumbers && PageNumberInHeader)
+                if (pageInHeader)
                 {
                     g.DrawString(pageText, font, Brushes.Black, new RectangleF(bounds.Left, y, bounds.Width, lineHeight), right);
                     y += lineHeight;
@@ -95,7 +96,7 @@ namespace DGVPrinterHelper
                     g.DrawString(Footer, font, Brushes.Black, footerBox, center);
                 }
 
-                if (PageNumbers && !PageNumberInHeader)
+                if (pageInFooter)
                 {
                     g.DrawString(pageText, font, Brushes.Black, footerBox, right);
                 }
