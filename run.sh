@@ -16,7 +16,9 @@ dpkg -s $packages >/dev/null 2>&1 || { apt-get update -qq; DEBIAN_FRONTEND=nonin
 
 if [ -z "${DISPLAY:-}" ]; then
     export DISPLAY=:99
-    [ -e /tmp/.X11-unix/X99 ] || { Xvfb :99 -screen 0 1280x1024x24 </dev/null >/dev/null 2>&1 & sleep 2; }
+    # Xvfb writes the display number once it is ready, and ends at once if a live server holds :99
+    # (a stale socket or lock left by a dead one is no server: Xvfb clears it and starts)
+    read -r -t 30 _ < <(Xvfb :99 -displayfd 1 -screen 0 1280x1024x24 </dev/null 2>>run/xvfb.log) || true
 fi
 
 # Mono's print preview needs an installed printer
