@@ -56,7 +56,7 @@ namespace Query
         /// Values collected by AddSqlValue for the current query. They are bound in list order, so
         /// the list must be cleared before each query is built.
         /// </summary>
-        private List<string> sqlValues = new List<string>();
+        private List<object> sqlValues = new List<object>();
 
         // Form overrides dispose to clean up the component list.
         [DebuggerNonUserCode()]
@@ -898,10 +898,11 @@ namespace Query
             try
             {
                 // open connection
-                conString = Conversions.ToString(Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SOFTWARE\\RC42369").GetValue("ConnectionString", ""));
+                Microsoft.Win32.RegistryKey settings = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SOFTWARE\\RC42369");
+                conString = Conversions.ToString(settings.GetValue("ConnectionString", ""));
                 // An absent registry key makes OpenSubKey return null. The call on it then throws
                 // a null reference, which the catch below turns into the "run Configure" message.
-                screenshotsFolder = Conversions.ToString(Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SOFTWARE\\RC42369").GetValue("ScreenshotsFolder", ""));
+                screenshotsFolder = Conversions.ToString(settings.GetValue("ScreenshotsFolder", ""));
                 // A trailing backslash is added so screenshot file names can be appended directly.
                 // An empty value becomes just "\\".
                 if (!screenshotsFolder.EndsWith("\\"))
@@ -909,7 +910,7 @@ namespace Query
                     screenshotsFolder += "\\";
                 }
 
-                Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SOFTWARE\\RC42369").Close();
+                settings.Close();
                 // A blank or whitespace-only setting falls back to an Access file in the program
                 // folder.
                 if (conString.Trim().Length == 0)
@@ -966,9 +967,9 @@ namespace Query
             }
             catch (Exception ex)
             {
-                // The message text is compared exactly, so only the null-reference case shuts the
-                // program down. Every other error leaves the form open with an empty grid.
-                if (Operators.CompareString(ex.Message, "Object reference not set to an instance of an object.", false) == 0)
+                // Only the null-reference case shuts the program down. Every other error leaves the
+                // form open with an empty grid.
+                if (ex is NullReferenceException)
                 {
                     Interaction.MsgBox("Please run the program Configure URL Scanner (CONFIGURE.EXE) to establish a connection with a database before running this application.", MsgBoxStyle.Exclamation, null);
                     Application.Exit();
@@ -981,7 +982,7 @@ namespace Query
 
         }
 
-        private string AddSqlValue(string value)
+        private string AddSqlValue(object value)
         {
             // adds a query parameter and returns its placeholder
             sqlValues.Add(value);
@@ -1046,7 +1047,7 @@ namespace Query
                     if (dateParts.Length == 3)
                     {
                         // has mm/dd/yyyy
-                        string d1 = "((Month(TimeStamp) >= " + dateParts[0] + " AND DAY(TimeStamp) >= " + dateParts[1] + " AND YEAR(TimeStamp) >= " + dateParts[2] + "))";
+                        string d1 = "(TimeStamp >= " + AddSqlValue(DateAndTime.DateSerial(Conversions.ToInteger(dateParts[2]), Conversions.ToInteger(dateParts[0]), Conversions.ToInteger(dateParts[1]))) + ")";
                         if (TextBox8.Text.Trim().Length != 0)
                         {
                             //  date <=
@@ -1057,17 +1058,15 @@ namespace Query
                                     dateParts = Strings.Split(TextBox8.Text.Trim(), "/");
                                     if (dateParts.Length == 3)
                                     {
-                                        // has mm/dd/yyyy
-                                        string d2 = "((Month(TimeStamp) <= " + dateParts[0] + " AND DAY(TimeStamp) <= " + dateParts[1] + " AND YEAR(TimeStamp) <= " + dateParts[2] + "))";
-                                        sql = sql + d1 + " AND " + d2 + " AND ";
+                                        // has mm/dd/yyyy; before the next day, so the whole end day counts
+                                        string d2 = "(TimeStamp < " + AddSqlValue(DateAndTime.DateSerial(Conversions.ToInteger(dateParts[2]), Conversions.ToInteger(dateParts[0]), Conversions.ToInteger(dateParts[1]) + 1)) + ")";
+                                        d1 = d1 + " AND " + d2;
                                     }
                                 }
                             }
                         }
-                        else
-                        {
-                            sql = sql + d1 + " AND " + d1 + " AND ";
-                        }
+
+                        sql = sql + d1 + " AND ";
                     }
                 }
 
@@ -1106,11 +1105,11 @@ namespace Query
 
                 else if (Conversions.ToInteger(TextBox4.Text) > 0)
                 {
-                    sql += "Seconds > " + TextBox4.Text.Trim();
+                    sql += "Seconds >= " + TextBox4.Text.Trim();
                 }
                 else if (Conversions.ToInteger(TextBox5.Text) > 0)
                 {
-                    sql += "Seconds < " + TextBox5.Text.Trim();
+                    sql += "Seconds <= " + TextBox5.Text.Trim();
                 }
 
                 // " AND " is 5 characters and " WHERE " is 7. With no filters at all, the WHERE

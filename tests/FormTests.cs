@@ -118,8 +118,8 @@ namespace Query.Tests
                 Get<CheckBox>(form, "CheckBox4").Checked = true;
                 Get<CheckBox>(form, "CheckBox2").Checked = false;
                 Assert.Equal(new[] { Today, Cart, Play, Sport }, Query(form));
-                Assert.Equal(new[] { Cart, Play }, Query(form, "TextBox4", "60"));
-                Assert.Equal(new[] { Inbox, Sport }, Query(form, "TextBox5", "60"));
+                Assert.Equal(new[] { Today, Cart, Play }, Query(form, "TextBox4", "60"));
+                Assert.Equal(new[] { Today, Inbox, Sport }, Query(form, "TextBox5", "60"));
                 Get<TextBox>(form, "TextBox4").Text = "10";
                 Get<TextBox>(form, "TextBox5").Text = "120";
                 Click(form, "Button1");
@@ -137,6 +137,10 @@ namespace Query.Tests
                 Get<TextBox>(form, "TextBox8").Text = "03/31/2024";
                 Click(form, "Button1");
                 Assert.Equal(new[] { Today, Sport }, Urls(form));
+                Get<TextBox>(form, "TextBox3").Text = "12/24/2023";
+                Get<TextBox>(form, "TextBox8").Text = "03/06/2024";
+                Click(form, "Button1");
+                Assert.Equal(new[] { Today, Inbox, Play }, Urls(form));
             });
         }
 

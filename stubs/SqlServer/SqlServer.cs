@@ -273,10 +273,18 @@ namespace SqlServer
             Execute(sql, values, true);
         }
 
-        /// <summary>A parameter's TYPE_INFO and value: SqlClient sends strings as NVARCHAR, long ones as PLP.</summary>
+        /// <summary>A parameter's TYPE_INFO and value: SqlClient sends strings as NVARCHAR, long ones as PLP, and dates as DATETIMN.</summary>
         private static object ReadValue(byte[] data, ref int pos)
         {
             byte type = data[pos];
+            if (type == 0x6F)
+            {
+                // DATETIMN(8): days since 1900-01-01, then 1/300 seconds since midnight; length 0 is NULL
+                byte size = data[pos + 2];
+                pos += 3 + size;
+                return size == 0 ? DBNull.Value : (object)new DateTime(1900, 1, 1).AddDays(BitConverter.ToInt32(data, pos - 8)).AddTicks(BitConverter.ToUInt32(data, pos - 4) * TimeSpan.TicksPerSecond / 300);
+            }
+
             if (type != 0xE7 && type != 0xEF)
             {
                 throw new NotSupportedException("Parameter type 0x" + type.ToString("X2") + " is not supported.");
