@@ -1208,12 +1208,9 @@ namespace Query
 
         private void TextBox4_LostFocus(object sender, EventArgs e)
         {
-            {
-                var withBlock = TextBox4;
-                // Val keeps the leading number and yields 0 for text with none. For example,
-                // "12abc" becomes "12" and "abc" becomes "0".
-                withBlock.Text = Conversions.ToString(Conversion.Val(withBlock.Text));
-            }
+            // Val keeps the leading number and yields 0 for text with none. For example,
+            // "12abc" becomes "12" and "abc" becomes "0".
+            TextBox4.Text = Conversions.ToString(Conversion.Val(TextBox4.Text));
         }
 
         private void TextBox4_TextChanged(object sender, EventArgs e)
@@ -1222,10 +1219,7 @@ namespace Query
 
         private void TextBox5_LostFocus(object sender, EventArgs e)
         {
-            {
-                var withBlock = TextBox5;
-                withBlock.Text = Conversions.ToString(Conversion.Val(withBlock.Text));
-            }
+            TextBox5.Text = Conversions.ToString(Conversion.Val(TextBox5.Text));
         }
 
         private void TextBox5_TextChanged(object sender, EventArgs e)
