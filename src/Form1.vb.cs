@@ -1290,8 +1290,7 @@ namespace Query
         {
             try
             {
-                int rowIndex = e.RowIndex;
-                imageFile = GetJPGname(ref rowIndex);
+                imageFile = GetJPGname(e.RowIndex);
                 if (System.IO.File.Exists(imageFile))
                 {
                     PictureBox1.ImageLocation = imageFile;
@@ -1308,7 +1307,7 @@ namespace Query
         /// read from the grid's row so a sorted grid still picks the right file. "\" becomes the
         /// system's separator, which changes nothing on Windows.
         /// </summary>
-        private string GetJPGname(ref int rowIndex)
+        private string GetJPGname(int rowIndex)
         {
             DataGridViewRow row = dgv1.Rows[rowIndex];
             string jpgName = screenshotsFolder + Conversions.ToString(row.Cells["Machine"].Value) + "_" + Conversions.ToString(row.Cells["User"].Value) + "_" + Conversions.ToDate(row.Cells["TimeStamp"].Value).ToString("yyyyMMddHHmmss") + ".jpg";
